@@ -1,0 +1,26 @@
+using torneTec.Common.MessageHandler;
+
+namespace torneTec.PlatformManagement.PlatformSeekers.Messages
+{
+    /// <summary>
+    /// torneTec.PlatformManagement.PlatformSeekers.Messages.ErrorAlreadyRegisteredWithBoardName 
+    /// </summary>
+    public class ErrorAlreadyRegisteredWithBoardName : BaseMessage
+    {
+        /// <summary>
+        /// Reports that a platform with this board name is already registered, as message code 10
+        /// in sub-module 1830.
+        /// </summary>
+        public ErrorAlreadyRegisteredWithBoardName(string boardName)
+            : base(Severity.Error)
+        {
+            base.ModuleName = "Platform Management"; // Bundle name. E.g. "NI Mechatronics" or "Automation Desk", etc. 
+            base.MainModuleNumber = 6; // Main module number used for the device driver. 
+            base.SubModuleNumber = 1830; // Refers to the SubModuleID (=message id) of the device driver
+            base.MessageCode = 10; // Message code to the message above. Each SubModuleID can have up to 99 Messages. 
+            base.DialogFormat = DialogFormat.OnlyErrorMessageBox;
+            // The board name is the only message parameter.
+            AddParameter(boardName);
+        }
+    }
+}
