@@ -755,9 +755,9 @@ namespace torneTec.PlatformManagement.PlatformSeekers
 
                 if (info.HasPlatformInformation(PlatformInformation.SerialNumber))
                 {
-                    // The serial number is reported as an int and stored as text, for example 1234
+                    // The serial number is reported as a uint and stored as text, for example 1234
                     // becomes "1234".
-                    var sn = (int)info.GetPlatformInformation(PlatformInformation.SerialNumber);
+                    var sn = (uint)info.GetPlatformInformation(PlatformInformation.SerialNumber);
                     draft.SerialNumber = sn.ToString();
                 }
 

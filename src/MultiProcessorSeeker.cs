@@ -584,7 +584,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         else
         {
           // OK, the exact MP system is not part of the recent hardware list
-          ArrayList usedNames = new ArrayList(this.GetRecentNames());
+          ArrayList usedNames = new ArrayList(this.GetRecentNames(null));
           if (usedNames.Contains(finalMpRegInfo.Name))
           {
             this.MessageWrapper.SubmitAndForget(new WarningMpNameInUseRegisterWithDefault(finalMpRegInfo.Name));

@@ -1153,6 +1153,19 @@ namespace torneTec.PlatformManagement.PlatformSeekers
     }
 
     /// <summary>
+    /// Resets the device driver by refreshing its interface connection for the connection type.
+    /// </summary>
+    /// <param name="connectionType">The connection type, where the device driver should be resetted.</param>
+    public override void ResetDeviceDriver(InterfaceConnectionType connectionType)
+    {
+      ConnectionType driverType = connectionType == InterfaceConnectionType.NetConnected ? ConnectionType.NetConnected : ConnectionType.BoardConnected;
+      using (ConnectionHelper helper = new ConnectionHelper(this.PlatformObjectManager, this.MessageWrapper, driverType))
+      {
+        helper.RefreshInterfaceConnection();
+      }
+    }
+
+    /// <summary>
     /// Creates the register information comparer.
     /// </summary>
     /// <param name="mode">The PHS board assignment mode.</param>

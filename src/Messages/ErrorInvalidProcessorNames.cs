@@ -1,0 +1,24 @@
+using torneTec.Common.MessageHandler;
+
+namespace torneTec.PlatformManagement.PlatformSeekers.Messages
+{
+    /// <summary>
+    /// torneTec.PlatformManagement.PlatformSeekers.Messages.ErrorInvalidProcessorNames
+    /// </summary>
+    public class ErrorInvalidProcessorNames : BaseMessage
+    {
+        /// <summary>
+        /// Reports that a processor name is not valid, as message code 51 in sub-module 1830.
+        /// </summary>
+        public ErrorInvalidProcessorNames()
+            : base(Severity.Error)
+        {
+            base.ModuleName = "Platform Management"; // Bundle name. E.g. "NI Mechatronics" or "Automation Desk", etc. 
+            base.MainModuleNumber = 6; // Main module number used for the device driver. 
+            base.SubModuleNumber = 1830; // Refers to the SubModuleID (=message id) of the device driver
+            base.MessageCode = 51; // Message code to the message above. Each SubModuleID can have up to 99 Messages. 
+            base.DialogFormat = DialogFormat.OnlyErrorMessageBox;
+            // The message has no parameters.
+        }
+    }
+}
