@@ -496,7 +496,17 @@ namespace torneTec.PlatformManagement.PlatformSeekers
             }
             set
             {
-                this.active = value;
+                // Switching on runs Activate, and the seeker is active only when it succeeds.
+                // Switching off runs Deactivate.
+                if (value)
+                {
+                    this.active = Activate();
+                }
+                else
+                {
+                    Deactivate();
+                    this.active = false;
+                }
             }
         }
 

@@ -68,7 +68,7 @@ namespace torneTec.PlatformManagement.Host
     /// <summary>The simulated hardware: what the board driver, the network and the VEOS kernels answer.</summary>
     public class Lab
     {
-        internal static readonly JsonSerializerOptions Json = new JsonSerializerOptions
+        public static readonly JsonSerializerOptions Json = new JsonSerializerOptions
         {
             PropertyNameCaseInsensitive = true,
             Converters = { new JsonStringEnumConverter() },
