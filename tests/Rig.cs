@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using torneTec.Common.MessageHandler.MessageWrapper;
+using torneTec.InterfaceDefinitions.PlatformManagement;
+using torneTec.PlatformManagement.Automation;
+using torneTec.PlatformManagement.Foundation;
+using torneTec.PlatformManagement.Host;
+using torneTec.PlatformManagement.PlatformSeekers;
+
+namespace PlatformSeekers.Tests
+{
+    /// <summary>The stand-in host on a lab, with seekers created and activated as the example host does.</summary>
+    internal sealed class Rig
+    {
+        public Rig(string lab, FeatureManager features = null)
+        {
+            Host = new PlatformObjectManager(Lab.Parse(Parse(lab)));
+            Features = features ?? new FeatureManager();
+        }
+
+        public PlatformObjectManager Host { get; }
+        public FeatureManager Features { get; }
+
+        public List<string> Messages { get { return MessageWrapper.Log.Select(x => x.GetType().Name).ToList(); } }
+
+        public List<string> Registered { get { return Host.GetRegisteredPlatforms(null).Select(x => x.PoName).ToList(); } }
+
+        public IEnumerable<IPlatformRegisterInfo> Recent { get { return Host.PlatformRegisterInfoServer.RecentHardware.GetItems(null); } }
+
+        public T Seeker<T>(PlatformType type, object configuration = null, bool startupSeeking = false) where T : BasePlatformSeeker
+        {
+            T seeker = (T)Activator.CreateInstance(typeof(T), type, type + " seeker", Host, type + " seeker");
+            Host.AddSeeker(seeker);
+            seeker.Create(Features, configuration);
+            seeker.EnableStartupSeeking = startupSeeking;
+            seeker.PoActive = true;
+            return seeker;
+        }
+
+        public IPlatformObject Platform(string name) { return Host.GetRegisteredPlatforms(x => x.PoName == name).Single(); }
+
+        /// <summary>Register infos written as JSON, with single quotes for double quotes.</summary>
+        public static IPlatformRegisterInfo[] Infos(params string[] infos)
+        {
+            return infos.Select(x => (IPlatformRegisterInfo)Lab.ReadRegisterInfo(Parse(x))).ToArray();
+        }
+
+        public static JsonElement Parse(string json) { return JsonDocument.Parse(json.Replace('\'', '"')).RootElement; }
+    }
+}
