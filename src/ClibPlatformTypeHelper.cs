@@ -21,6 +21,8 @@ namespace torneTec.PlatformManagement.PlatformSeekers
       { PlatformType.HPSADLH1xxx.ToString( ).ToLower( ), ClibAccess.ClibPlatformType.ds5201Lh1 },
       { PlatformType.ds630ECU.ToString().ToLower( ), ClibAccess.ClibPlatformType.ds630 },
       { PlatformType.HPSADSH1xxx.ToString( ).ToLower( ), ClibAccess.ClibPlatformType.ds5210Bh1 },
+      { PlatformType.DS1104.ToString( ).ToLower( ), ClibAccess.ClibPlatformType.ds1104 },
+      { PlatformType.DS1401.ToString( ).ToLower( ), ClibAccess.ClibPlatformType.ds1401 },
       { PlatformType.ds1006DCI.ToString( ), ClibAccess.ClibPlatformType.ds1006 },
       { PlatformType.ds1007SCALEXIOLabBox.ToString( ), ClibAccess.ClibPlatformType.ds1007 },
       { PlatformType.HPSADLH1xxx.ToString( ), ClibAccess.ClibPlatformType.ds5201Lh1 },
