@@ -35,7 +35,7 @@ public static class Program
             {
                 int messages = MessageWrapper.Log.Count;
                 Console.WriteLine();
-                Console.WriteLine("Step: " + step.GetRawText());
+                Console.WriteLine("Step: " + JsonSerializer.Serialize(step));
                 Console.WriteLine("  returned: " + Describe(Run(host, seekers, step)));
                 PrintMessages(messages);
                 Console.WriteLine("  registered platforms:");
@@ -184,6 +184,12 @@ public static class Program
         }
     }
 
+    private static string Member(IPlatformRegisterInfo member)
+    {
+        string processor = member.Configuration.TryGetValue("ProcessorName", out object name) ? $", processor {name}" : string.Empty;
+        return $"{member.Name} (ip {member.IPAddress}, port 0x{member.PortAddress:X}, serial {member.SerialNumber}, board {member.BoardName}{processor})";
+    }
+
     private static string Describe(object value)
     {
         switch (value)
@@ -192,7 +198,7 @@ public static class Program
             case string text: return text;
             case IPlatformObject po:
                 IPlatformRegisterInfo info = (po as IPlatformRegister)?.RegisterInfo;
-                IEnumerable<string> members = po is IMPConfiguration mp ? mp.Platforms.Select(x => x.PoName) : info?.Children.Select(Describe);
+                IEnumerable<string> members = po is IMPConfiguration mp ? mp.Platforms.Select(x => x.PoName) : info?.Children.Select(Member);
                 return $"{po.PoName} [{po.ProvidedPlatformType}]" + (info == null ? string.Empty : " " + Describe(info))
                     + (members?.Any() == true ? " members: " + string.Join("; ", members) : string.Empty);
             case IPlatformRegisterInfo ri:

@@ -120,7 +120,7 @@ namespace torneTec.PlatformManagement.Host
             Take("BoardName", PlatformInformation.BoardName);
             Take("ConnectionType", PlatformInformation.ConnectionType);
             Take("NetClient", PlatformInformation.IpAddress);
-            if (CreationInfo.TryGetValue("DeviceHandle", out object handle) && handle is PlatformHandle device && device.Units.Any())
+            if (CreationInfo.TryGetValue("DeviceHandle", out object handle) && handle is PlatformHandle device && device.Units.Any() && device.Units[0].BoardName != null)
             {
                 information[PlatformInformation.BoardName] = device.Units[0].BoardName;
             }
