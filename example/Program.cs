@@ -198,7 +198,7 @@ public static class Program
             case string text: return text;
             case IPlatformObject po:
                 IPlatformRegisterInfo info = (po as IPlatformRegister)?.RegisterInfo;
-                IEnumerable<string> members = po is IMPConfiguration mp ? mp.Platforms.Select(x => x.PoName) : info?.Children.Select(Member);
+                IEnumerable<string> members = info != null ? info.Children.Select(Member) : (po as IMPConfiguration)?.Platforms.Select(x => x.PoName);
                 return $"{po.PoName} [{po.ProvidedPlatformType}]" + (info == null ? string.Empty : " " + Describe(info))
                     + (members?.Any() == true ? " members: " + string.Join("; ", members) : string.Empty);
             case IPlatformRegisterInfo ri:

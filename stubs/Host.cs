@@ -154,7 +154,18 @@ namespace torneTec.PlatformManagement.Host
 
         public void Register(IPlatformRegisterInfo info) { RegisterInfo = info; }
 
-        public void SetAssignedPlatform(IPlatformObject platform) { AssignedPlatform = platform; }
+        /// <summary>The experiment's platform takes the platform; it belongs to the experiment's feature manager then.</summary>
+        public void SetAssignedPlatform(IPlatformObject platform)
+        {
+            AssignedPlatform = platform;
+            if (platform is PlatformObject assigned)
+            {
+                assigned.AssignedIn = CreationInfo.TryGetValue("FeatureManager", out object featureManager) ? featureManager as IFeatureManager : null;
+            }
+        }
+
+        /// <summary>The feature manager of the experiment that the platform is assigned to, if any.</summary>
+        internal IFeatureManager AssignedIn { get; private set; }
 
         public long GetNumberOfAvailableCores() { return board?.Cores ?? 1; }
         public long GetCurrentCoreNumber() { return board?.Core ?? 0; }

@@ -134,10 +134,13 @@ namespace torneTec.PlatformManagement.Foundation
 
     public static class AssignmentHelper
     {
-        /// <summary>A platform can be assigned while the host holds it as a registered platform of its own.</summary>
+        /// <summary>
+        /// A platform can be assigned while the host holds it as a registered platform of its own
+        /// and no experiment of another feature manager has it.
+        /// </summary>
         public static bool IsAssignablePlatform(this IPlatformObject platform, IFeatureManager featureManager)
         {
-            return platform is PlatformObject po && po.Host.IsRegisteredTopLevel(po);
+            return platform is PlatformObject po && po.Host.IsRegisteredTopLevel(po) && (po.AssignedIn == null || po.AssignedIn == featureManager);
         }
     }
 
