@@ -83,7 +83,7 @@ public static class Program
         foreach (BasePlatformSeeker seeker in seekers)
         {
             seeker.PoActive = true;
-            Console.WriteLine($"{seeker.PoName}: active {seeker.PoActive}");
+            Console.WriteLine($"{seeker.PoName}: active {seeker.PoActive}" + (seeker.Configuration == null ? string.Empty : $", configuration '{seeker.Configuration}'"));
         }
 
         return seekers;

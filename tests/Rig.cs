@@ -29,12 +29,13 @@ namespace PlatformSeekers.Tests
 
         public IEnumerable<IPlatformRegisterInfo> Recent { get { return Host.PlatformRegisterInfoServer.RecentHardware.GetItems(null); } }
 
-        public T Seeker<T>(PlatformType type, object configuration = null, bool startupSeeking = false) where T : BasePlatformSeeker
+        public T Seeker<T>(PlatformType type, object configuration = null, bool startupSeeking = false, bool initialFullScan = false) where T : BasePlatformSeeker
         {
             T seeker = (T)Activator.CreateInstance(typeof(T), type, type + " seeker", Host, type + " seeker");
             Host.AddSeeker(seeker);
             seeker.Create(Features, configuration);
             seeker.EnableStartupSeeking = startupSeeking;
+            seeker.InitialFullScan = initialFullScan;
             seeker.PoActive = true;
             return seeker;
         }
