@@ -141,7 +141,7 @@ namespace PlatformSeekers.Tests
         {
             var rig = Lab();
             var seeker = rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI);
-            new ConnectionHelper(rig.Host, new torneTec.Common.MessageHandler.MessageWrapper.MessageWrapper("t", 0, "t")).TryConnect("127.0.0.20", out uint _, "box");
+            rig.Connect("127.0.0.20");
             seeker.SeekPlatforms(new[] { InterfaceConnectionType.NetConnected }, true);
 
             var info = seeker.CreateRegisterInfo(rig.Platform("DS1006_2"));

@@ -12,13 +12,6 @@ namespace PlatformSeekers.Tests
         private static readonly InterfaceConnectionType[] Bus = { InterfaceConnectionType.BUS };
         private static readonly InterfaceConnectionType[] Net = { InterfaceConnectionType.Net };
 
-        private static IPlatformObject Assign(Rig rig, BasePlatformSeeker seeker, PlatformType type, string assignment)
-        {
-            string json = assignment.Replace('\'', '"');
-            var platform = new PlatformObject(rig.Host, type, "experiment", null) { AssignmentInfo = AssignmentInfo.Parse(json, type) };
-            return seeker.ApplyPlatformAssignment(json, platform);
-        }
-
         [Fact]
         public void Ds1104BusSeekRegistersNewBoardsAndKeepsUnidentifiedOnesOutOfRecent()
         {
@@ -54,7 +47,7 @@ namespace PlatformSeekers.Tests
                 seeker.SeekPlatforms(Bus, true);
             }
 
-            var platform = Assign(rig, seeker, PlatformType.DS1104, "{ 'mode': 'AssignIdentical', 'connectionType': 'BUS', 'serialNumber': '" + serial + "' }");
+            var platform = rig.Assign(seeker, "{ 'mode': 'AssignIdentical', 'connectionType': 'BUS', 'serialNumber': '" + serial + "' }");
 
             Assert.Equal(assigned, platform?.PoName);
             Assert.Contains(transaction, rig.Features.Transactions);
@@ -75,7 +68,7 @@ namespace PlatformSeekers.Tests
         {
             var rig = new Rig(Units + "[ " + Recent("off", "5002", "127.0.0.40", false) + " ] }");
             var seeker = rig.Seeker<DS1401Seeker>(PlatformType.DS1401);
-            new ConnectionHelper(rig.Host, new torneTec.Common.MessageHandler.MessageWrapper.MessageWrapper("t", 0, "t")).TryConnect("127.0.0.40", out uint _, "box", 2);
+            rig.Connect("127.0.0.40", 2);
 
             seeker.SeekPlatforms(Net, true);
 
@@ -120,7 +113,7 @@ namespace PlatformSeekers.Tests
         {
             var rig = new Rig(Units + "[] }");
             var seeker = rig.Seeker<DS1401Seeker>(PlatformType.DS1401);
-            new ConnectionHelper(rig.Host, new torneTec.Common.MessageHandler.MessageWrapper.MessageWrapper("t", 0, "t")).TryConnect("127.0.0.40", out uint _, "box", 2);
+            rig.Connect("127.0.0.40", 2);
 
             Assert.Equal("mine", seeker.ActivatePlatform(Rig.Infos("{ 'name': 'mine', 'platformType': 'DS1401', 'connectionType': 'Net', 'ipAddress': '127.0.0.40', 'serialNumber': '5002' }")[0]).PoName);
             Assert.Null(seeker.ActivatePlatform(Rig.Infos("{ 'name': 'other', 'platformType': 'DS1401', 'connectionType': 'Net', 'ipAddress': '127.0.0.40', 'serialNumber': '5009' }")[0]));
@@ -135,7 +128,7 @@ namespace PlatformSeekers.Tests
             var rig = new Rig(Units + "[] }");
             var seeker = rig.Seeker<DS1401Seeker>(PlatformType.DS1401);
 
-            Assert.Equal(assigned, Assign(rig, seeker, PlatformType.DS1401, assignment)?.PoName);
+            Assert.Equal(assigned, rig.Assign(seeker, assignment)?.PoName);
             Assert.Equal(message, rig.Messages.FirstOrDefault(x => x.StartsWith("Error")));
         }
     }

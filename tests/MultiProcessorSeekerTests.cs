@@ -156,12 +156,7 @@ namespace PlatformSeekers.Tests
 
         private static IPlatformObject Assign(MpRig mp, string mode, params string[] members)
         {
-            string json = ("{ 'mode': '" + mode + "', 'connectionType': 'BoardConnected', 'children': [ " + string.Join(", ", members) + " ] }").Replace('\'', '"');
-            var platform = new PlatformObject(mp.Rig.Host, PlatformType.MultiprocessorSystem, "experiment", null)
-            {
-                AssignmentInfo = AssignmentInfo.Parse(json, PlatformType.MultiprocessorSystem),
-            };
-            return mp.Mp.ApplyPlatformAssignment(json, platform);
+            return mp.Rig.Assign(mp.Mp, "{ 'mode': '" + mode + "', 'connectionType': 'BoardConnected', 'children': [ " + string.Join(", ", members) + " ] }");
         }
 
         private static string Assigned(int port, string serial, string processor = null, string connection = "BoardConnected")

@@ -21,11 +21,6 @@ namespace PlatformSeekers.Tests
 
         private static Rig Lab(string recent = "[]") { return new Rig(Boards + ", 'recent': " + recent + " }"); }
 
-        private static ConnectionHelper Connection(Rig rig)
-        {
-            return new ConnectionHelper(rig.Host, new torneTec.Common.MessageHandler.MessageWrapper.MessageWrapper("test", 0, "test"));
-        }
-
         [Fact]
         public void SeekFindsTheDriversBoardsOnTheBusAndBehindConnectedBoxes()
         {
@@ -33,7 +28,7 @@ namespace PlatformSeekers.Tests
             var seeker = rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI);
             int events = 0;
             seeker.PlatformRegistered += (s, e) => events++;
-            Connection(rig).TryConnect("127.0.0.20", out uint _, "box");
+            rig.Connect("127.0.0.20");
 
             Assert.True(seeker.SeekPlatforms(BusAndNet, true));
             Assert.Equal(new[] { "bench", "DS1006_2" }, rig.Registered);
@@ -142,13 +137,6 @@ namespace PlatformSeekers.Tests
             Assert.DoesNotContain(rig.Recent, x => x.Name == "a");
         }
 
-        private static IPlatformObject Assign(Rig rig, BasePlatformSeeker seeker, string assignment, bool apply = true)
-        {
-            var platform = new PlatformObject(rig.Host, PlatformType.ds1006DCI, "experiment", null);
-            platform.AssignmentInfo = AssignmentInfo.Parse(assignment.Replace('\'', '"'), PlatformType.ds1006DCI);
-            return apply ? seeker.ApplyPlatformAssignment(assignment.Replace('\'', '"'), platform) : seeker.SeekAssignablePlatform(assignment.Replace('\'', '"'));
-        }
-
         [Theory]
         [InlineData("{ 'mode': 'AssignIdentical', 'connectionType': 'BoardConnected', 'serialNumber': '1001' }", "DS1006_1")]
         [InlineData("{ 'mode': 'AssignEqual', 'connectionType': 'BoardConnected', 'boardName': 'DS1006_1' }", "DS1006_1")]
@@ -160,7 +148,7 @@ namespace PlatformSeekers.Tests
             var seeker = rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI);
             seeker.SeekPlatforms(new[] { InterfaceConnectionType.BoardConnected }, true);
 
-            Assert.Equal(expected, Assign(rig, seeker, assignment).PoName);
+            Assert.Equal(expected, rig.Assign(seeker, assignment).PoName);
         }
 
         [Fact]
@@ -170,8 +158,8 @@ namespace PlatformSeekers.Tests
             var seeker = rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI);
             seeker.SeekPlatforms(new[] { InterfaceConnectionType.BoardConnected }, true);
 
-            Assert.Equal("DS1006_1", Assign(rig, seeker, "{ 'mode': 'AssignEqual', 'connectionType': 'BoardConnected', 'portAddress': 768 }", false).PoName);
-            Assert.Null(Assign(rig, seeker, "{ 'mode': 'Static', 'connectionType': 'BoardConnected', 'portAddress': 784 }", false));
+            Assert.Equal("DS1006_1", rig.Assign(seeker, "{ 'mode': 'AssignEqual', 'connectionType': 'BoardConnected', 'portAddress': 768 }", false).PoName);
+            Assert.Null(rig.Assign(seeker, "{ 'mode': 'Static', 'connectionType': 'BoardConnected', 'portAddress': 784 }", false));
             Assert.Single(rig.Registered);
         }
 
@@ -184,7 +172,7 @@ namespace PlatformSeekers.Tests
             var seeker = rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI);
             seeker.SeekPlatforms(new[] { InterfaceConnectionType.BoardConnected }, true);
 
-            Assert.Null(Assign(rig, seeker, assignment));
+            Assert.Null(rig.Assign(seeker, assignment));
             Assert.Equal(new[] { message }, rig.Messages);
         }
 
@@ -202,7 +190,7 @@ namespace PlatformSeekers.Tests
         public void ConnectionHelperFollowsTheNetBoxConnections()
         {
             var rig = Lab();
-            using (var helper = Connection(rig))
+            using (var helper = new ConnectionHelper(rig.Host, new torneTec.Common.MessageHandler.MessageWrapper.MessageWrapper("test", 0, "test")))
             {
                 Assert.False(helper.IsConnected);
                 Assert.False(helper.TryConnect("", out uint _, "none"));

@@ -42,6 +42,29 @@ namespace PlatformSeekers.Tests
 
         public IPlatformObject Platform(string name) { return Host.GetRegisteredPlatforms(x => x.PoName == name).Single(); }
 
+        /// <summary>Connects the driver to a net box, as the host does through the connection helper.</summary>
+        public void Connect(string address, int boxType = 1)
+        {
+            using (ConnectionHelper helper = new ConnectionHelper(Host, new MessageWrapper("test", 0, "test")))
+            {
+                helper.TryConnect(address, out uint _, "box", boxType);
+            }
+        }
+
+        /// <summary>Applies an experiment's assignment (JSON, single quotes for double quotes) through the seeker.</summary>
+        public IPlatformObject Assign(BasePlatformSeeker seeker, string assignment, bool apply = true)
+        {
+            string json = assignment.Replace('\'', '"');
+            Experiment = new PlatformObject(Host, seeker.ProvidedPlatformType, "experiment", null)
+            {
+                AssignmentInfo = AssignmentInfo.Parse(json, seeker.ProvidedPlatformType),
+            };
+            return apply ? seeker.ApplyPlatformAssignment(json, Experiment) : seeker.SeekAssignablePlatform(json);
+        }
+
+        /// <summary>The experiment's platform of the last assignment.</summary>
+        public PlatformObject Experiment { get; private set; }
+
         /// <summary>Register infos written as JSON, with single quotes for double quotes.</summary>
         public static IPlatformRegisterInfo[] Infos(params string[] infos)
         {

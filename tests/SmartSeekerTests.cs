@@ -153,13 +153,6 @@ namespace PlatformSeekers.Tests
             Assert.Equal(new[] { "InfoSmartPlatformWillBeAutoRegisteredViaEvent" }, rig.Messages);
         }
 
-        private static IPlatformObject Assign(Rig rig, BasePlatformSeeker seeker, string assignment)
-        {
-            string json = assignment.Replace('\'', '"');
-            var platform = new PlatformObject(rig.Host, PlatformType.DS1007, "experiment", null) { AssignmentInfo = AssignmentInfo.Parse(json, PlatformType.DS1007) };
-            return seeker.ApplyPlatformAssignment(json, platform);
-        }
-
         private static string Assignment(string mode, params string[] members)
         {
             return "{ 'mode': '" + mode + "', 'connectionType': 'ConnectionTypeMarker', 'children': [ "
@@ -173,9 +166,9 @@ namespace PlatformSeekers.Tests
             var seeker = rig.Seeker<DS1007Seeker>(PlatformType.DS1007);
 
             string assignment = Assignment("Distributed", "'netClient': '127.0.1.1'", "'netClient': '127.0.1.2'");
-            Assert.Equal("ds1007", Assign(rig, seeker, assignment).PoName);
+            Assert.Equal("ds1007", rig.Assign(seeker, assignment).PoName);
             Assert.Contains("PlatformConnect finished: ds1007", rig.Features.Transactions);
-            Assert.Equal("ds1007", Assign(rig, seeker, assignment).PoName);
+            Assert.Equal("ds1007", rig.Assign(seeker, assignment).PoName);
             Assert.Single(rig.Registered);
         }
 
@@ -190,7 +183,7 @@ namespace PlatformSeekers.Tests
             var seeker = rig.Seeker<DS1007Seeker>(PlatformType.DS1007);
             seeker.RegisterPlatforms(Rig.Infos(Cluster("rig", Member("'ipAddress': '127.0.1.1'"))));
 
-            Assert.Equal(expected, Assign(rig, seeker, Assignment(mode, member))?.PoName);
+            Assert.Equal(expected, rig.Assign(seeker, Assignment(mode, member))?.PoName);
         }
 
         [Fact]
@@ -198,7 +191,7 @@ namespace PlatformSeekers.Tests
         {
             var rig = Lab(RecentCluster("old", true, ("a", "127.0.1.1", "AA-01"), ("b", "127.0.1.2", "AA-02")));
 
-            Assert.Null(Assign(rig, rig.Seeker<DS1007Seeker>(PlatformType.DS1007), Assignment("Distributed", "'netClient': '127.0.1.1'")));
+            Assert.Null(rig.Assign(rig.Seeker<DS1007Seeker>(PlatformType.DS1007), Assignment("Distributed", "'netClient': '127.0.1.1'")));
             Assert.Equal(new[] { "ErrorProcessingUnitToAssingIsAlreadyRegisteredAsAMemberOfAnotherPlatform", "ErrorPlatformConnectedFailed" }, rig.Messages);
         }
 

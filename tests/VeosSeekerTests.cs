@@ -112,11 +112,8 @@ namespace PlatformSeekers.Tests
             var rig = Lab();
             var seeker = rig.Seeker<VEOSSeeker>(PlatformType.VEOS);
             seeker.RegisterPlatforms(Rig.Infos(Kernel("127.0.0.7", "sim")));
-            string json = "{ \"mode\": \"" + mode + "\", \"connectionType\": \"NetConnection\", \"netClient\": \"" + netClient + "\" }";
-            var platform = new PlatformObject(rig.Host, PlatformType.VEOS, "experiment", null) { AssignmentInfo = AssignmentInfo.Parse(json, PlatformType.VEOS) };
-
-            Assert.Equal(expected, seeker.ApplyPlatformAssignment(json, platform).PoName);
-            Assert.Equal(expected, platform.AssignedPlatform.PoName);
+            Assert.Equal(expected, rig.Assign(seeker, "{ 'mode': '" + mode + "', 'connectionType': 'NetConnection', 'netClient': '" + netClient + "' }").PoName);
+            Assert.Equal(expected, rig.Experiment.AssignedPlatform.PoName);
         }
 
         [Theory]
