@@ -2,7 +2,6 @@
 // The board driver, network platform discovery and VEOS kernel access stand-ins answer from it.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -95,14 +94,6 @@ namespace torneTec.PlatformManagement.Host
             }
 
             return lab;
-        }
-
-        public static Lab Load(string path)
-        {
-            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path)))
-            {
-                return Parse(doc.RootElement);
-            }
         }
 
         /// <summary>Reads a register info: its properties by name, configuration values and children.</summary>
