@@ -157,13 +157,21 @@ namespace torneTec.PlatformManagement.Host
             return list;
         }
 
-        /// <summary>Registers a board that the driver cannot find by itself; the driver names it.</summary>
+        /// <summary>Registers a board that the driver cannot find by itself; the driver names it.
+        /// A plug-and-play board at that port answers with the name the driver lists for it.</summary>
         public string Register(ClibAccess.ClibPlatformType type, uint netBoxIndex, int port)
         {
             string netBox = null;
             if (netBoxIndex != 0 && (netBox = NetClientOf(netBoxIndex)) == null)
             {
                 throw new ClibAccessException(2);
+            }
+
+            var plugAndPlay = plugAndPlayNames.FirstOrDefault(x => x.Key.NetBox == netBox && x.Key.Port == port
+                && string.Equals(x.Key.Type, type.ToString(), StringComparison.OrdinalIgnoreCase));
+            if (plugAndPlay.Value != null)
+            {
+                return plugAndPlay.Value;
             }
 
             LabDriverEntry entry = registrations.FirstOrDefault(x => x.NetBox == netBox && x.Port == port

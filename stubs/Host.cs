@@ -214,7 +214,7 @@ namespace torneTec.PlatformManagement.Host
         public string CreateTemporaryPlatformName(string baseName, Func<string, bool> isFree)
         {
             string name = baseName;
-            for (int i = 2; !isFree(name); i++)
+            for (int i = 2; !isFree(name) || IsPlatformNameInUse(name); i++)
             {
                 name = baseName + "_" + i;
             }

@@ -103,6 +103,19 @@ namespace PlatformSeekers.Tests
             Assert.Empty(rig.Recent);
         }
 
+        [Fact]
+        public void AnActivatedKernelsNameIsNotGivenToTheNextAndAssignmentByAddressFindsEach()
+        {
+            var rig = Lab();
+            var seeker = rig.Seeker<VEOSSeeker>(PlatformType.VEOS);
+            seeker.ActivatePlatform(Rig.Infos(Kernel("127.0.0.1"))[0]);
+            seeker.RegisterPlatforms(Rig.Infos(Kernel("127.0.0.7")));
+
+            Assert.Equal(new[] { "VEOS", "VEOS_2" }, rig.Registered);
+            var platform = (PlatformObject)rig.Assign(seeker, "{ 'mode': 'ByIpAddress', 'connectionType': 'NetConnection', 'netClient': '127.0.0.7' }");
+            Assert.Equal("127.0.0.7", platform.RegisterInfo.IPAddress);
+        }
+
         [Theory]
         [InlineData("ByPlatformType", "127.0.0.1", "sim")]
         [InlineData("Undefined", "127.0.0.7", "sim")]
