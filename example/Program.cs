@@ -30,14 +30,14 @@ public static class Program
             FeatureManager featureManager = Get(root, "productSettings")?.GetBoolean() == true ? new ProductSettingsFeatureManager() : new FeatureManager();
             List<BasePlatformSeeker> seekers = CreateSeekers(host, featureManager, Get(root, "seekers"));
             Console.WriteLine("Start:");
-            PrintMessages(0);
+            PrintRecords(host, featureManager, 0, 0, 0);
             foreach (JsonElement step in root.GetProperty("steps").EnumerateArray())
             {
-                int messages = MessageWrapper.Log.Count;
+                int messages = MessageWrapper.Log.Count, transactions = featureManager.Transactions.Count, resets = host.Driver.Refreshes;
                 Console.WriteLine();
                 Console.WriteLine("Step: " + JsonSerializer.Serialize(step));
                 Console.WriteLine("  returned: " + Describe(Run(host, seekers, step)));
-                PrintMessages(messages);
+                PrintRecords(host, featureManager, messages, transactions, resets);
                 Console.WriteLine("  registered platforms:");
                 foreach (IPlatformObject po in host.GetRegisteredPlatforms(null))
                 {
@@ -132,6 +132,7 @@ public static class Program
         {
             case "seek": return seeker.SeekPlatforms(types, Get(step, "useTransaction")?.GetBoolean() ?? true);
             case "refresh": seeker.RefreshPlatforms(); return null;
+            case "checkRefresh": return seeker.CheckRefreshPlatformConnection(types);
             case "refreshInterfaceConnection": seeker.RefreshInterfaceConnection(Get(step, "resetDriver")?.GetBoolean() ?? false, types); return null;
             case "resetDriver": types.ForEach(seeker.ResetDeviceDriver); return null;
             case "register": return seeker.RegisterPlatforms(infos);
@@ -175,12 +176,23 @@ public static class Program
         return element.ValueKind == JsonValueKind.Object && element.TryGetProperty(name, out JsonElement value) ? value : (JsonElement?)null;
     }
 
-    private static void PrintMessages(int from)
+    /// <summary>What came during a step: the feature manager's transactions, the driver's resets and the messages.</summary>
+    private static void PrintRecords(PlatformObjectManager host, FeatureManager featureManager, int messages, int transactions, int resets)
     {
-        foreach (BaseMessage message in MessageWrapper.Log.Skip(from))
+        foreach (string transaction in featureManager.Transactions.Skip(transactions))
+        {
+            Console.WriteLine("  transaction " + transaction);
+        }
+
+        if (host.Driver.Refreshes != resets)
+        {
+            Console.WriteLine($"  driver resets: {host.Driver.Refreshes}");
+        }
+
+        foreach (BaseMessage message in MessageWrapper.Log.Skip(messages))
         {
             string parameters = string.Join(", ", message.Parameters.Select(x => x.Value));
-            Console.WriteLine($"  message {message.GetType().Name} {message.Severity} {message.MainModuleNumber}/{message.SubModuleNumber}/{message.MessageCode} ({parameters})");
+            Console.WriteLine($"  message {message.GetType().Name} {message.Severity} {message.DialogFormat} {message.MainModuleNumber}/{message.SubModuleNumber}/{message.MessageCode} ({parameters})");
         }
     }
 
