@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml;
 using torneTec.InterfaceDefinitions.PlatformManagement;
 using torneTec.PlatformManagement.Automation;
 using torneTec.PlatformManagement.Host;
@@ -22,13 +21,6 @@ namespace PlatformSeekers.Tests
 
         private static Rig Lab(string recent = "", FeatureManager features = null) { return new Rig(Boards + recent + " ] }", features); }
 
-        private static XmlElement Xml(string settings)
-        {
-            var doc = new XmlDocument();
-            doc.LoadXml("<Configuration><!-- seeker settings -->" + settings + "</Configuration>");
-            return doc.DocumentElement;
-        }
-
         [Theory]
         [InlineData("<SeekAvailablePlatforms>0</SeekAvailablePlatforms>", "bench")]
         [InlineData("<SeekRecentPlatforms>0</SeekRecentPlatforms><SeekerPriority>3</SeekerPriority>", "DS1006_1")]
@@ -36,7 +28,7 @@ namespace PlatformSeekers.Tests
         public void ConfigurationSwitchesTheSeeksOnAndOff(string settings, string registered)
         {
             var rig = Lab();
-            rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI, Xml(settings)).SeekPlatforms(Bus, true);
+            rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI, Rig.Configuration(settings)).SeekPlatforms(Bus, true);
 
             Assert.Equal(registered.Split(','), rig.Registered);
         }
@@ -49,7 +41,7 @@ namespace PlatformSeekers.Tests
             var rig = Lab(features: productSettings ? new ProductSettingsFeatureManager() : new FeatureManager());
             var seeker = rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI, new Dictionary<string, object>
             {
-                ["CreationInfo"] = "rack 3", ["Configuration"] = Xml("<SeekAvailablePlatforms>0</SeekAvailablePlatforms>"),
+                ["CreationInfo"] = "rack 3", ["Configuration"] = Rig.Configuration("<SeekAvailablePlatforms>0</SeekAvailablePlatforms>"),
             });
 
             seeker.SeekPlatforms(Bus, true);

@@ -100,9 +100,7 @@ namespace PlatformSeekers.Tests
         public void Ds1401RecentRestoreRegistersNetUnitsAndWarnsForBusUnits()
         {
             var rig = new Rig(Units + "[ " + Recent("unitA", "5001", "127.0.0.40") + ", " + Recent("busUnit", "7001", "", true, "Bus") + " ] }");
-            var config = new System.Xml.XmlDocument();
-            config.LoadXml("<Configuration><SeekAvailablePlatforms>0</SeekAvailablePlatforms></Configuration>");
-            rig.Seeker<DS1401Seeker>(PlatformType.DS1401, config.DocumentElement).SeekPlatforms(Net, true);
+            rig.Seeker<DS1401Seeker>(PlatformType.DS1401, Rig.Configuration("<SeekAvailablePlatforms>0</SeekAvailablePlatforms>")).SeekPlatforms(Net, true);
 
             Assert.Equal(new[] { "unitA", "MABX_B" }, rig.Registered);
             Assert.Equal(new[] { "WarningMABXINotSupported" }, rig.Messages);

@@ -94,9 +94,7 @@ namespace PlatformSeekers.Tests
         {
             var rig = new Rig(@"{ 'boards': [ { 'type': 'ds1006', 'serial': 3101, 'port': 1280 }, { 'type': 'ds1006', 'serial': 3102, 'port': 1296 } ],
               'recent': [ { 'name': 'old_one', 'platformType': 'ds1006DCI', 'connectionType': 'BoardConnected', 'portAddress': 1296, 'serialNumber': '3102' } ] }");
-            var config = new System.Xml.XmlDocument();
-            config.LoadXml("<Configuration><SeekAvailablePlatforms>0</SeekAvailablePlatforms></Configuration>");
-            rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI, config.DocumentElement).SeekPlatforms(new[] { InterfaceConnectionType.BoardConnected }, true);
+            rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI, Rig.Configuration("<SeekAvailablePlatforms>0</SeekAvailablePlatforms>")).SeekPlatforms(new[] { InterfaceConnectionType.BoardConnected }, true);
 
             Assert.Equal(new[] { "old_one" }, rig.Registered);
             Assert.Equal(2, rig.Host.Driver.List(torneTec.InterfaceDefinitions.PlatformManagement.ClibAccess.ConnectionType.BoardConnected).Count());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using System.Xml;
 using torneTec.Common.MessageHandler.MessageWrapper;
 using torneTec.InterfaceDefinitions.PlatformManagement;
 using torneTec.PlatformManagement.Automation;
@@ -69,6 +70,14 @@ namespace PlatformSeekers.Tests
         public static IPlatformRegisterInfo[] Infos(params string[] infos)
         {
             return infos.Select(x => (IPlatformRegisterInfo)Lab.ReadRegisterInfo(Parse(x))).ToArray();
+        }
+
+        /// <summary>A seeker's configuration element holding the given settings (and a comment, which seekers skip).</summary>
+        public static XmlElement Configuration(string settings)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<Configuration><!-- seeker settings -->" + settings + "</Configuration>");
+            return doc.DocumentElement;
         }
 
         public static JsonElement Parse(string json) { return JsonDocument.Parse(json.Replace('\'', '"')).RootElement; }
