@@ -16,7 +16,7 @@ namespace torneTec.PlatformManagement.Foundation
     {
         private readonly List<IPlatformRegisterInfo> children = new List<IPlatformRegisterInfo>();
 
-        public string Name { get; set; }
+        public string Name { get; set; } = string.Empty;
         public string BoardName { get; set; }
         public string PlatformType { get; set; }
         public int PortAddress { get; set; }

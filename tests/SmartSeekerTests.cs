@@ -104,6 +104,21 @@ namespace PlatformSeekers.Tests
         }
 
         [Fact]
+        public void StartupWithALoneRecentUnitOfflineRestoresTheOthersAndASeekRegistersItOnceOnline()
+        {
+            var rig = Lab(Member("'name': 'lone_pb', 'ipAddress': '127.0.1.5', 'macAddress': 'AA-05'") + ", " + Member("'name': 'two_pb', 'ipAddress': '127.0.1.1', 'macAddress': 'AA-01'"));
+            var seeker = rig.Seeker<DS1007Seeker>(PlatformType.DS1007, startupSeeking: true);
+
+            Assert.True(seeker.PoActive);
+            Assert.Equal(new[] { "two_pb" }, Members(rig, "ds1007"));
+            Assert.Equal(new[] { "InfoSmartPlatformWillBeAutoRegisteredViaEvent" }, rig.Messages);
+
+            Platform.BringOnline("127.0.1.5");
+            Assert.True(seeker.SeekPlatforms(new[] { InterfaceConnectionType.NetConnection }, true));
+            Assert.Equal(new[] { "lone_pb" }, Members(rig, "ds1007_2"));
+        }
+
+        [Fact]
         public void SeekRestoresMembersMissingFromARecentCluster()
         {
             string recent = RecentCluster("rig", true, ("a", "127.0.1.1", "AA-01"))
