@@ -271,7 +271,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
 
                     if (this.seekRecentPlatforms)
                     {
-                        erg = SeekRecentPlatformsWithTransaction(connectionTypes);
+                        erg &= SeekRecentPlatformsWithTransaction(connectionTypes);
                     }                                          
                     
                 }
@@ -361,6 +361,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
             // An inactive seeker does no seeking and returns false.
             if (this.PoActive)
             {
+                erg = true;
                 List<InterfaceConnectionType> connections = new List<InterfaceConnectionType>();
                 // A null collection selects the same default set as Activate. A non-null but empty
                 // collection is passed on unchanged.
@@ -851,7 +852,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
 
                     this.SeekAvailablePlatforms(connectionTypes);
                     // If either seek throws, the exception is swallowed and PlatformsRefreshed is
-                    // not raised, so listeners can see PlatformsRefreshing without a matching
+                    // still raised, so listeners see PlatformsRefreshing matched by
                     // PlatformsRefreshed.
                     this.SeekRecentPlatforms(connectionTypes);
 
@@ -860,6 +861,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                 }
                 catch (Exception)
                 {
+                    DynamicDelegateInvoker.InvokeEvent(this.PlatformsRefreshed, this, new EventArgs());
                 }
             }
         }

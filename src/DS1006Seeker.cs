@@ -48,9 +48,9 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                     IEnumerable<IPlatformObject> platforms = base.RegisterPlatforms(new[] { regInfo });
                     if (platforms == null || !platforms.Any())
                     {
-                        // The first input that yields no platform stops the whole loop, so later
-                        // inputs are never tried and the partial result is returned.
-                        break;
+                        // An input that yields no platform is skipped; the later inputs are still
+                        // tried.
+                        continue;
                     }
 
                     IPlatformObject platform = platforms.First();

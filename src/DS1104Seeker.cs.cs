@@ -156,7 +156,10 @@ namespace torneTec.PlatformManagement.PlatformSeekers
             List<IPlatformObject> platformObjects = null;
             foreach (IPlatformRegisterInfo platformRegInfo in platformRegInfos)
             {
-                platformObjects.Add(platformRegInfos as IPlatformObject);
+                if (platformRegInfo is IPlatformObject platformObject)
+                {
+                    (platformObjects ??= new List<IPlatformObject>()).Add(platformObject);
+                }
             }
 
             if (platformObjects != null)

@@ -55,11 +55,11 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                     {
                         if (transaction.StartTransaction())
                         {
-                            var currentlyRegistered = RegisterInfoServer.RegisteredPlatforms.Where(x => string.Equals(x.PlatformType, PlatformType.DS1401.ToString()));
+                            var currentlyRegistered = RegisterInfoServer.RegisteredPlatforms.Where(x => string.Equals(x.PlatformType, PlatformType.DS1401.ToString())).ToList();
                             SeekAvailablePlatforms(new InterfaceConnectionType[] { InterfaceConnectionType.Bus });
                             // Compared against the snapshot taken before the bus search, so only
-                            // units that search added count as newly detected. Both queries are
-                            // lazy and re-read the registered list each time they are enumerated.
+                            // units that search added count as newly detected. This query is
+                            // lazy and re-reads the registered list each time it is enumerated.
                             var newlyDetected = RegisterInfoServer.RegisteredPlatforms.Where(x => string.Equals(x.PlatformType, PlatformType.DS1401.ToString())).Where(x => !currentlyRegistered.Contains(x));
                             if (newlyDetected.Count() > 0)
                             {

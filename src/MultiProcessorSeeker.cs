@@ -147,9 +147,8 @@ namespace torneTec.PlatformManagement.PlatformSeekers
           HashSet<int> proposedPortAddresses = new HashSet<int>();
           HashSet<int> involvedPortAddresses = new HashSet<int>();
           // The cast to IMCInformation only runs after the null and assignability check above has
-          // passed for all values. A value that is not an IMCInformation gives a null here, and
-          // calling GetNumberOfAvailableCores on it throws.
-          foreach (var platform in mpTaskProcessors.Values.Where(x => (x as IMCInformation).GetNumberOfAvailableCores() > 0).Cast<IMCInformation>())
+          // passed for all values. A value that is not an IMCInformation is left out.
+          foreach (var platform in mpTaskProcessors.Values.Where(x => (x as IMCInformation)?.GetNumberOfAvailableCores() > 0).Cast<IMCInformation>())
           {
             int portAddress = (int)(platform as IPlatformInformation).GetPlatformInformation(PlatformInformation.PortAddress);
             involvedPortAddresses.Add(portAddress);
@@ -524,10 +523,10 @@ namespace torneTec.PlatformManagement.PlatformSeekers
               if (i != currentCoreNumber)
               {
                 // This is the same core-to-port mapping as in SeekRecentPlatforms: the step is 16
-                // per core offset from the current core's port. Targets that no registered member
-                // already holds are collected and looked up below.
+                // per core offset from the current core's port. Targets that no member of this
+                // system already holds are collected and looked up below.
                 long target = ((i - currentCoreNumber) * 16) + portAddress;
-                if (!platformObjects.Any(x => target == (int)(x as IPlatformInformation).GetPlatformInformation(PlatformInformation.PortAddress)))
+                if (!mpMemberPlatforms.Any(x => target == (int)(x as IPlatformInformation).GetPlatformInformation(PlatformInformation.PortAddress)))
                 {
                   missingMcportAddresses.Add(target);
                 }
@@ -610,6 +609,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         if (mpPlatform == null)
         {
           registerCleanup.Cleanup();
+          return null;
         }
         else
         {
@@ -870,8 +870,8 @@ namespace torneTec.PlatformManagement.PlatformSeekers
       List<IPlatformRegisterInfo> assignableMembers = new List<IPlatformRegisterInfo>();
       List<IPlatformRegisterInfo> registeredMembers = new List<IPlatformRegisterInfo>();
 
-      // The two member lists are refilled for every candidate and emptied on a mismatch. After a
-      // match they are already empty, because every pair was removed.
+      // The two member lists are refilled for every candidate and emptied after it. After a
+      // match the assignment list is already empty, because every pair was removed.
       foreach (IPlatformRegisterInfo registeredMpInfo in mpInfos)
       {
         // Combine list of both MP processors
@@ -895,6 +895,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         // If nothing remains the MP system itself is a match here
         if (assignableMembers.Count == 0)
         {
+          registeredMembers.Clear();
           // It is assumed, that register infos can be applied to different platforms, so search for applicable platform register infos
           if (assignableMpInfo.Children.Count() > 0)
           {

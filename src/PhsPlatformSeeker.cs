@@ -1016,7 +1016,10 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         IClibAccessManagement clibAccessManagement = accessInternal.GetMasterClibAccessManagement(connType);
         // Only the master access for the board's own connection type is asked for the host
         // application index. A net board gets the net-connected master's index.
-        creationInfo.AddCreationInfo("HostApplicationIndex", clibAccessManagement.HostAppIndex);
+        if (clibAccessManagement != null)
+        {
+          creationInfo.AddCreationInfo("HostApplicationIndex", clibAccessManagement.HostAppIndex);
+        }
       }
 
       // necessary for devices connected via network connection
@@ -1136,7 +1139,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
           .FirstOrDefault();
 
         // compare serial number
-        if (info != null && !string.IsNullOrEmpty(platformInfo.SerialNumber) && string.Equals(platformInfo.SerialNumber, info.SerialNumber))
+        if (info != null && (string.IsNullOrEmpty(platformInfo.SerialNumber) || string.Equals(platformInfo.SerialNumber, info.SerialNumber)))
         {
           // add name -> for new platform
           info.Name = platformInfo.Name;

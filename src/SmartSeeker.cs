@@ -431,6 +431,12 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                         }
                     }
                 }
+
+                // A handle that was not stored with a detected platform is released here.
+                if (!regInfos.Contains(platformRegInfo))
+                {
+                    deviceHandle?.Dispose();
+                }
             }
             return regInfos;
         }
@@ -935,10 +941,9 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                 List<IPlatformRegisterInfo> recentPuInfos = new List<IPlatformRegisterInfo>();
                 foreach (IFunction<string, object> detectedPUInfo in platformInformations)
                 {
-                    // A unit that reports no IP address or MAC address throws a
-                    // NullReferenceException here.
-                    string ipAddress = (detectedPUInfo.Apply(PlatformInformationKeys.IPAddress) as IPAddress).ToString();
-                    string macAddress = detectedPUInfo.Apply(PlatformInformationKeys.MACAddress).ToString();
+                    // A unit that reports no IP address or MAC address leaves that value null.
+                    string ipAddress = detectedPUInfo.Apply(PlatformInformationKeys.IPAddress)?.ToString();
+                    string macAddress = detectedPUInfo.Apply(PlatformInformationKeys.MACAddress)?.ToString();
                     recentPuInfos.AddRange(allRecentInfos.Where(
                         x => (x.IPAddress == ipAddress) && (x.PlatformType == this.ProvidedPlatformType.ToString())
                          && (x.MACAddress == macAddress)));
@@ -2163,9 +2168,9 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                                 newInfo = this.GetIpAddressForSearchParameter(puInfo.BoardName, Platform.SearchPattern.BoardName);
                             }
 
-                            // An alias that cannot be resolved makes newInfo null, and ToLower
-                            // then throws.
-                            if (newInfo.ToLower() != recentIp.ToLower())
+                            // An alias that cannot be resolved makes newInfo null, which does not
+                            // match the stored device.
+                            if (newInfo?.ToLower() != recentIp?.ToLower())
                             {
                                 this.MessageWrapper.SubmitAndForget(new ErrorNameAlreadyInUse(puInfo.Name));
                                 valid = false;

@@ -28,7 +28,7 @@ namespace PlatformSeekers.Tests
         public void ConfigurationSwitchesTheSeeksOnAndOff(string settings, string registered)
         {
             var rig = Lab();
-            rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI, Rig.Configuration(settings)).SeekPlatforms(Bus, true);
+            Assert.True(rig.Seeker<DS1006Seeker>(PlatformType.ds1006DCI, Rig.Configuration(settings)).SeekPlatforms(Bus, true));
 
             Assert.Equal(registered.Split(','), rig.Registered);
         }

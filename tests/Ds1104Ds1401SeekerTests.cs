@@ -33,6 +33,7 @@ namespace PlatformSeekers.Tests
             Assert.False(seeker.IsRegisterable);
             Assert.Null(seeker.RegisterInfo);
             Assert.Null(seeker.RegisterPlatforms(new IPlatformRegisterInfo[0]));
+            Assert.Null(seeker.RegisterPlatforms(Rig.Infos("{ 'platformType': 'DS1104', 'connectionType': 'BUS', 'portAddress': 0 }")));
         }
 
         [Theory]

@@ -77,6 +77,18 @@ namespace PlatformSeekers.Tests
             Assert.Equal(1, system.TopologyChecks);
         }
 
+        [Fact]
+        public void RegisterTakesACoreThatItRegistersBesideItsRegisteredSiblingOnce()
+        {
+            var mp = new MpRig();
+            mp.Ds1006.RegisterPlatforms(Rig.Infos(Member(1024, null)));
+            mp.Rig.Host.DestroyPlatform("DS1006_9", true);
+
+            var system = (MultiprocessorPlatform)mp.Register(System("mp", "", Member(1024, "a"), Member(1040, "b"))).Single();
+
+            Assert.Equal(new[] { "DS1006_8", "DS1006_9" }, system.Platforms.Select(x => x.PoName));
+        }
+
         [Theory]
         [InlineData("mp", "", "mp", null)]
         [InlineData("other", "IDENTICAL", "rig", "WarningIdenticalMpExistingInRecentHW")]

@@ -15,6 +15,7 @@ namespace PlatformSeekers.Tests
         private const string Boards = @"{ 'boards': [
             { 'type': 'ds1006', 'serial': 1001, 'port': 768 },
             { 'type': 'ds1006', 'serial': 1002, 'port': 784, 'plugAndPlay': false },
+            { 'type': 'ds1006', 'serial': 1003, 'port': 1296, 'plugAndPlay': false },
             { 'type': 'ds1006', 'serial': 2001, 'port': 800, 'netBox': '127.0.0.20' },
             { 'type': 'ds1104', 'serial': 4001, 'port': 0 } ],
           'netBoxes': [ { 'address': '127.0.0.20' }, { 'address': '127.0.0.30', 'error': 7 } ]";
@@ -73,9 +74,10 @@ namespace PlatformSeekers.Tests
             Assert.Null(seeker.RegisterPlatforms(Rig.Infos("{ 'platformType': 'ds1006DCI', 'connectionType': 'BoardConnected', 'portAddress': 784, 'serialNumber': '9' }")));
             seeker.RegisterPlatforms(Rig.Infos("{ 'platformType': 'ds1006DCI', 'connectionType': 'BoardConnected', 'portAddress': 768 }"));
             seeker.RegisterPlatforms(Rig.Infos("{ 'platformType': 'ds1006DCI', 'connectionType': 'BoardConnected', 'portAddress': 768 }"));
-            seeker.RegisterPlatforms(Rig.Infos("{ 'platformType': 'ds1006DCI', 'connectionType': 'NetConnected', 'ipAddress': '127.0.0.99', 'portAddress': 800 }"));
+            seeker.RegisterPlatforms(Rig.Infos("{ 'platformType': 'ds1006DCI', 'connectionType': 'NetConnected', 'ipAddress': '127.0.0.99', 'portAddress': 800 }",
+                "{ 'platformType': 'ds1006DCI', 'connectionType': 'BoardConnected', 'portAddress': 784, 'serialNumber': '1002' }"));
 
-            Assert.Equal(new[] { "DS1006_1" }, rig.Registered);
+            Assert.Equal(new[] { "DS1006_1", "DS1006_3" }, rig.Registered);
             Assert.Equal(new[] { "IDS_ALREADY_IN_USE", "IDS_REGISTER_FAILED" }, rig.Messages);
             Assert.Equal("0x320", torneTec.Common.MessageHandler.MessageWrapper.MessageWrapper.Log.Last().Parameters[1].Value);
         }
@@ -144,7 +146,8 @@ namespace PlatformSeekers.Tests
             Assert.Same(first, seeker.ActivatePlatform(known));
             Assert.Equal("b", seeker.ActivatePlatform(unknown).PoName);
             Assert.Null(seeker.ActivatePlatform(absent));
-            Assert.Equal(3, events);
+            Assert.Equal("d", seeker.ActivatePlatform(Rig.Infos("{ 'name': 'd', 'platformType': 'ds1006DCI', 'connectionType': 'BoardConnected', 'portAddress': 1296 }")[0]).PoName);
+            Assert.Equal(4, events);
             Assert.DoesNotContain(rig.Recent, x => x.Name == "a");
         }
 

@@ -16,6 +16,7 @@ namespace PlatformSeekers.Tests
             { 'ip': '127.0.1.3', 'mac': 'AA-03', 'boardName': 'BOARD_C', 'hostName': 'host-c', 'serial': '7003', 'dsNumber': 'DS1007', 'systemName': 's', 'family': 'DS1007Family' },
             { 'ip': '127.0.1.4', 'mac': 'AA-04', 'boardName': 'BOARD_D', 'hostName': 'host-d', 'serial': '7004', 'dsNumber': 'DS1007', 'systemName': 's', 'family': 'DS1007Family' },
             { 'ip': '127.0.1.5', 'mac': 'AA-05', 'boardName': 'BOARD_E', 'hostName': 'host-e', 'serial': '7005', 'dsNumber': 'DS1007', 'systemName': 's', 'family': 'DS1007Family', 'online': false },
+            { 'ip': '127.0.1.6', 'boardName': 'BOARD_F', 'serial': '7006', 'dsNumber': 'DS1007', 'systemName': 's', 'family': 'DS1007Family', 'online': false },
             { 'ip': '127.0.2.1', 'mac': 'BB-01', 'boardName': 'MLBX', 'hostName': 'mlbx', 'serial': '1202001', 'dsNumber': 'DS1202', 'systemName': 'm', 'family': 'DsSimBoardMicro' } ],
           'recent': ";
 
@@ -91,16 +92,20 @@ namespace PlatformSeekers.Tests
         {
             var rig = Lab(RecentCluster("rig", true, ("a", "127.0.1.1", "AA-01"), ("b", "127.0.1.2", "AA-02")) + ", "
                 + RecentCluster("late", true, ("e", "127.0.1.5", "AA-05")) + ", "
+                + "{ 'name': 'bare', 'platformType': 'DS1007Cluster', 'connectionType': 'ConnectionTypeMarker', 'configuration': { 'System_0': 'f;DS1007;127.0.1.6;;;DS1007' }, 'children': [ "
+                + Member("'name': 'f', 'ipAddress': '127.0.1.6'") + " ] }, " + Member("'name': 'f', 'ipAddress': '127.0.1.6'") + ", "
                 + "{ 'name': 'lone', 'platformType': 'DS1007', 'connectionType': 'ConnectionTypeMarker', 'ipAddress': '127.0.1.3', 'macAddress': 'AA-03' }");
             rig.Seeker<DS1007Seeker>(PlatformType.DS1007, startupSeeking: true);
 
             Assert.Equal(new[] { "rig", "ds1007" }, rig.Registered);
             Assert.Equal(new[] { "a", "b" }, Members(rig, "rig"));
             Assert.Equal(new[] { "lone" }, Members(rig, "ds1007"));
-            Assert.Equal(new[] { "InfoSmartPlatformWillBeAutoRegisteredViaEvent" }, rig.Messages);
+            Assert.Equal(new[] { "InfoSmartPlatformWillBeAutoRegisteredViaEvent", "InfoSmartPlatformWillBeAutoRegisteredViaEvent" }, rig.Messages);
 
             Platform.BringOnline("127.0.1.5");
             Assert.Equal(new[] { "e" }, Members(rig, "late"));
+            Platform.BringOnline("127.0.1.6");
+            Assert.Equal(new[] { "f" }, Members(rig, "bare"));
         }
 
         [Fact]
