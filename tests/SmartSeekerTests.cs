@@ -30,7 +30,7 @@ namespace PlatformSeekers.Tests
         /// <summary>A recent cluster as the seeker stores it: members, System_ entries and the members' own entries.</summary>
         private static string RecentCluster(string name, bool active, params (string name, string ip, string mac)[] members)
         {
-            var children = members.Select(m => "{ 'name': '" + m.name + "', 'platformType': 'DS1007', 'connectionType': 'ConnectionTypeMarker', 'ipAddress': '" + m.ip + "', 'macAddress': '" + m.mac + "' }").ToList();
+            var children = members.Select(m => "{ 'name': '" + m.name + "', 'platformType': 'DS1007', 'connectionType': 'ConnectionTypeMarker', 'ipAddress': '" + m.ip + "'" + (m.mac == null ? "" : ", 'macAddress': '" + m.mac + "'") + " }").ToList();
             var systems = members.Select((m, i) => "'System_" + i + "': '" + m.name + ";DS1007;" + m.ip + ";" + m.mac + ";;DS1007'");
             return "{ 'name': '" + name + "', 'platformType': 'DS1007Cluster', 'connectionType': 'ConnectionTypeMarker', 'active': " + active.ToString().ToLower()
                 + ", 'configuration': { " + string.Join(", ", systems) + " }, 'children': [ " + string.Join(", ", children) + " ] }, " + string.Join(", ", children);
@@ -92,8 +92,7 @@ namespace PlatformSeekers.Tests
         {
             var rig = Lab(RecentCluster("rig", true, ("a", "127.0.1.1", "AA-01"), ("b", "127.0.1.2", "AA-02")) + ", "
                 + RecentCluster("late", true, ("e", "127.0.1.5", "AA-05")) + ", "
-                + "{ 'name': 'bare', 'platformType': 'DS1007Cluster', 'connectionType': 'ConnectionTypeMarker', 'configuration': { 'System_0': 'f;DS1007;127.0.1.6;;;DS1007' }, 'children': [ "
-                + Member("'name': 'f', 'ipAddress': '127.0.1.6'") + " ] }, " + Member("'name': 'f', 'ipAddress': '127.0.1.6'") + ", "
+                + RecentCluster("bare", true, ("f", "127.0.1.6", null)) + ", "
                 + "{ 'name': 'lone', 'platformType': 'DS1007', 'connectionType': 'ConnectionTypeMarker', 'ipAddress': '127.0.1.3', 'macAddress': 'AA-03' }");
             rig.Seeker<DS1007Seeker>(PlatformType.DS1007, startupSeeking: true);
 
