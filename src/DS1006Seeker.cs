@@ -156,7 +156,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                         // On a remote connection only platforms behind the connected expansion
                         // interface are considered; if connecting fails, the list stays empty and
                         // every core goes to RegisterPlatformsInternal.
-                        if (connectionHelper.TryConnect(finalRegisterInfos.First().IPAddress, out uint netBoxIndex, finalRegisterInfos.FirstOrDefault()?.Name, 1))
+                        if (connectionHelper.TryConnect(finalRegisterInfos.First().IPAddress, out uint netBoxIndex, finalRegisterInfos.FirstOrDefault()?.Name, ConnectionHelper.DS_NETWORK_BOX_TYPE_PXABX))
                         {
                             recentPlatforms.AddRange(GetAvailablePlatformsFromClib(ConnectionType.Remote, true, (platformInfo) => platformInfo.ExpansionInterfaceIndex == netBoxIndex));
                         }

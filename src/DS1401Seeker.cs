@@ -104,7 +104,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                             // Without a connection, active recent units are tried in order until
                             // one connects. Only units on that unit's net box index are read, and
                             // the loop stops at the first success.
-                            if (connectionHelper.TryConnect(regPlatform.IPAddress, out netBoxIndex, regPlatform.Name, 2))
+                            if (connectionHelper.TryConnect(regPlatform.IPAddress, out netBoxIndex, regPlatform.Name, ConnectionHelper.DS_NETWORK_BOX_TYPE_MABX))
                             {
                                 availablePlatforms = GetAvailablePlatformsFromClib(ConnectionType.NetClient, info => info.BoardType == ClibPlatformTypeHelper.GetClibPlatformType(platformTypeMap, ProvidedPlatformType) && info.ExpansionInterfaceIndex == netBoxIndex); break;
                             }
@@ -311,7 +311,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                         uint netBoxIndex;
                         // The name of the first info with this address is passed along. The
                         // null-conditional guards the case where no info matches.
-                        if (connectionHelper.TryConnect(netClient, out netBoxIndex, netInfos.FirstOrDefault(x => x.IPAddress.Equals(netClient))?.Name, 2))
+                        if (connectionHelper.TryConnect(netClient, out netBoxIndex, netInfos.FirstOrDefault(x => x.IPAddress.Equals(netClient))?.Name, ConnectionHelper.DS_NETWORK_BOX_TYPE_MABX))
                         {
                             var platformInfos = GetAvailablePlatformsFromClib(ConnectionType.NetClient, true, info => info.BoardType == platformType && info.ExpansionInterfaceIndex == netBoxIndex);
                             foreach (var info in platformInfos)

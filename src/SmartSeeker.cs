@@ -468,7 +468,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         {
             get
             {
-                return 2;
+                return (int)Driver.HIM;
             }
         }
 
@@ -1509,7 +1509,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                                 // The lookup is empty whenever no scanned unit matches the search
                                 // value, or whenever any step throws. An empty result means "not
                                 // found", never an error.
-                                ipAddress = (hwInfo.Apply("IPAddress") as IPAddress).ToString();
+                                ipAddress = (hwInfo.Apply(PlatformInformationKeys.IPAddress) as IPAddress).ToString();
                             }
                         }
                     }

@@ -151,7 +151,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
             get
             {
                 // The platform manager uses this value to pick the seeker protocol.
-                return 2;
+                return (int)Driver.HIM;
             }
         }
 
