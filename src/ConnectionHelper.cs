@@ -107,7 +107,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
       }
     }
 
-    public bool TryConnect( string netClient, out uint netBoxIndex, string platformName, int netBoxType = ( int ) DS_NETWORK_BOX_TYPE_PXABX )
+    public bool TryConnect( string netClient, out uint netBoxIndex, string platformName, int netBoxType = DS_NETWORK_BOX_TYPE_PXABX )
     {
       // Index stays 0 when netClient is null or empty or when the connect fails.
       netBoxIndex = 0u;

@@ -959,7 +959,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         IPAddress = netClient,
         Configuration =
           {
-            [BoardIndex] = (object)platformInfo.BoardIndex,
+            [BoardIndex] = platformInfo.BoardIndex,
           },
       };
 

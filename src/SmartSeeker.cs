@@ -235,7 +235,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                     bestRegInfo.Configuration.Add("DeviceHandle", deviceHandle);
                     // An existing marker is preserved here because wrapper clusters are
                     // deliberately marked false.
-                    if (!((IDictionary<string, object>)bestRegInfo.Configuration).Keys.Contains(FromRecentHW))
+                    if (!bestRegInfo.Configuration.Keys.Contains(FromRecentHW))
                     {
                         bestRegInfo.Configuration[FromRecentHW] = true;
                     }
@@ -1348,8 +1348,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                         }
                         else if (!string.IsNullOrEmpty(processingUnit.BoardName))
                         {
-                            string ipAddress = string.Empty;
-                            ipAddress = this.GetIpAddressForSearchParameter(processingUnit.BoardName, Platform.SearchPattern.BoardName);
+                            string ipAddress = this.GetIpAddressForSearchParameter(processingUnit.BoardName, Platform.SearchPattern.BoardName);
 
                             if (registeredProcessingUnit.IPAddress == ipAddress)
                             {
