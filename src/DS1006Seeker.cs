@@ -72,7 +72,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                             List<IPlatformRegisterInfo> coreInfos = new List<IPlatformRegisterInfo>();
                             // The port address of the board that was just registered is the base
                             // from which the other cores' addresses are offset.
-                            long stepSize = regInfo.PortAddress;
+                            long basePortAddress = regInfo.PortAddress;
                             long currentCore = mcPlatform.GetCurrentCoreNumber();
                             // Every other core is addressed 16 units from the current one, e.g.
                             // port 0x100 on core 1 of 4 gives 0xF0, 0x110 and 0x120 for cores 0, 2
@@ -81,7 +81,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                             {
                                 if (coreIndex != currentCore)
                                 {
-                                    long portAddress = ((coreIndex - currentCore) * 16) + stepSize;
+                                    long portAddress = ((coreIndex - currentCore) * 16) + basePortAddress;
 
                                     PlatformRegisterInfo regInfo2Register = new PlatformRegisterInfo();
                                     regInfo2Register.PlatformType = regInfo.PlatformType;
@@ -144,10 +144,10 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                 // All cores belong to one board, so the first entry's connection type and IP
                 // address are used for the whole batch.
                 InterfaceConnectionType connectionType = finalRegisterInfos.First().ConnectionType;
-                List <IClibPlatformInfo> recentPlatforms = new List<IClibPlatformInfo>();
+                List <IClibPlatformInfo> availablePlatforms = new List<IClibPlatformInfo>();
                 if (connectionType == InterfaceConnectionType.Local)
                 {
-                    recentPlatforms.AddRange(GetAvailablePlatformsFromClib(ConnectionType.Local, true, (platformInfo) => true));
+                    availablePlatforms.AddRange(GetAvailablePlatformsFromClib(ConnectionType.Local, true, (platformInfo) => true));
                 }
                 else
                 {
@@ -158,7 +158,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                         // every core goes to RegisterPlatformsInternal.
                         if (connectionHelper.TryConnect(finalRegisterInfos.First().IPAddress, out uint netBoxIndex, finalRegisterInfos.FirstOrDefault()?.Name, ConnectionHelper.DS_NETWORK_BOX_TYPE_PXABX))
                         {
-                            recentPlatforms.AddRange(GetAvailablePlatformsFromClib(ConnectionType.Remote, true, (platformInfo) => platformInfo.ExpansionInterfaceIndex == netBoxIndex));
+                            availablePlatforms.AddRange(GetAvailablePlatformsFromClib(ConnectionType.Remote, true, (platformInfo) => platformInfo.ExpansionInterfaceIndex == netBoxIndex));
                         }
                     }
                 }
@@ -170,7 +170,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                     registeredInfoMap[info] = null;
                     // A core the driver layer already reports at this port with the matching board
                     // type is taken as present and is not registered again.
-                    IClibPlatformInfo platformInfo = recentPlatforms.FirstOrDefault(x => object.Equals(x.PortAddress, info.PortAddress) && x.BoardType == ClibPlatformTypeHelper.GetClibPlatformType(platformTypeMap, ProvidedPlatformType));
+                    IClibPlatformInfo platformInfo = availablePlatforms.FirstOrDefault(x => object.Equals(x.PortAddress, info.PortAddress) && x.BoardType == ClibPlatformTypeHelper.GetClibPlatformType(platformTypeMap, ProvidedPlatformType));
                     if (platformInfo != null)
                     {
                         IPlatformRegisterInfo ri = CreateRegisterInfo(platformInfo, info.IPAddress);

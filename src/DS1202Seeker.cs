@@ -25,13 +25,13 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         {
             // The variant settings registered for this board; each entry overrides a standard
             // setting, and wake-on-LAN is switched off by storing 0 as a boxed int.
-            System.Collections.Generic.Dictionary<string, object> tmp = new System.Collections.Generic.Dictionary<string, object>
+            System.Collections.Generic.Dictionary<string, object> capabilities = new System.Collections.Generic.Dictionary<string, object>
             {
                 {"HasWakeOnLan",0}
             };
             // The indexer assigns rather than adds, so an entry already stored under "DS1202" is
             // replaced instead of throwing.
-            SupportedPlatformVariants["DS1202"] = tmp;
+            SupportedPlatformVariants["DS1202"] = capabilities;
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
           continue;
         }
 
-        List<string> unavailablePorts = new List<string>();
+        List<string> processorNames = new List<string>();
         Dictionary<IPlatformRegisterInfo, IPlatformObject> mpTaskProcessors = new Dictionary<IPlatformRegisterInfo, IPlatformObject>();
 
         // A list that contains the register infos without an existing processor found
@@ -74,7 +74,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         {
           // The stored processor names are passed on, so names generated for replacement members
           // avoid them.
-          unavailablePorts.Add(mpMemberRegInfo.Configuration["ProcessorName"] as string);
+          processorNames.Add(mpMemberRegInfo.Configuration["ProcessorName"] as string);
 
           // Reset platform object
           mpTaskProcessors[mpMemberRegInfo] = null;
@@ -185,7 +185,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
 
         Dictionary<IPlatformRegisterInfo, IPlatformObject> registeredProcessorsDict = new Dictionary<IPlatformRegisterInfo, IPlatformObject>();
         IOrderedEnumerable<IPlatformObject> mpMemberPlatforms = mpTaskProcessors.Values.OrderBy(x => (int)(x as IPlatformInformation).GetPlatformInformation(PlatformInformation.PortAddress));
-        IPlatformRegisterInfo finalMpRegInfo = this.CreateFinalMpRegisterInfo(mpRegInfo, mpMemberPlatforms, unavailablePorts, registeredProcessorsDict);
+        IPlatformRegisterInfo finalMpRegInfo = this.CreateFinalMpRegisterInfo(mpRegInfo, mpMemberPlatforms, processorNames, registeredProcessorsDict);
 
         IPlatformObject mpPlatform = (this.PlatformObjectManager as IPlatformObjectAccessInternal).CreateNamedPlatform(
                                           PlatformType.MultiprocessorSystem,

@@ -77,15 +77,15 @@ namespace torneTec.PlatformManagement.PlatformSeekers
       List<IPlatformObject> registeredPlatforms = null;
       List<IPlatformRegisterInfo> detectedPlatforms = new List<IPlatformRegisterInfo>();
       ClibPlatformType clibPlatformType = ClibPlatformTypeHelper.GetClibPlatformType(this.platformTypeMap, this.ProvidedPlatformType);
-      List<IClibPlatformInfo> availableBusPlatforms = null;
-      IEnumerable<IPlatformRegisterInfo> busPlatformRegInfos = platformRegInfos.Where(x => x.ConnectionType == InterfaceConnectionType.NetConnected);
-      IEnumerable<IPlatformRegisterInfo> netPlatformRegInfos = platformRegInfos.Where(x => x.ConnectionType == InterfaceConnectionType.BoardConnected);
+      List<IClibPlatformInfo> availablePlatforms = null;
+      IEnumerable<IPlatformRegisterInfo> netPlatformRegInfos = platformRegInfos.Where(x => x.ConnectionType == InterfaceConnectionType.NetConnected);
+      IEnumerable<IPlatformRegisterInfo> busPlatformRegInfos = platformRegInfos.Where(x => x.ConnectionType == InterfaceConnectionType.BoardConnected);
 
       // get recent for apply names
       IEnumerable<IPlatformRegisterInfo> recentHardwares = this.RegisterInfoServer.RecentHardware.GetItems(new[] { this.ProvidedPlatformType }, false);
 
-      // Register bus board
-      foreach (IPlatformRegisterInfo platformRegInfo in busPlatformRegInfos)
+      // Register net boards
+      foreach (IPlatformRegisterInfo platformRegInfo in netPlatformRegInfos)
       {
         if (this.IsAlreadyRegistered(platformRegInfo))
         {
@@ -103,13 +103,13 @@ namespace torneTec.PlatformManagement.PlatformSeekers
             // The available net boards are read once per batch and refreshed from the driver. The
             // list is reset to null after a non-plug-and-play registration, so the next board sees
             // the new driver entry.
-            if (availableBusPlatforms == null)
+            if (availablePlatforms == null)
             {
-              availableBusPlatforms = new List<IClibPlatformInfo>();
-              availableBusPlatforms.AddRange(this.GetAvailablePlatformsFromClib(ConnectionType.NetConnected, true, (IClibPlatformInfo platformInfo) => true));
+              availablePlatforms = new List<IClibPlatformInfo>();
+              availablePlatforms.AddRange(this.GetAvailablePlatformsFromClib(ConnectionType.NetConnected, true, (IClibPlatformInfo platformInfo) => true));
             }
 
-            IClibPlatformInfo busInfo = availableBusPlatforms
+            IClibPlatformInfo netPlatformInfo = availablePlatforms
               .FirstOrDefault(x =>
               {
                 // With a serial number, the match requires type, net box index, port and serial.
@@ -128,7 +128,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
               });
 
             // register none plug&play platform
-            if (busInfo == null)
+            if (netPlatformInfo == null)
             {
               IPlatformRegisterInfo registerInfo = this.RegisterPlatformsInternal(new[] { platformRegInfo })
                 .FirstOrDefault();
@@ -139,7 +139,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                 info = registerInfo;
 
                 // force update of available platform infos
-                availableBusPlatforms = null;
+                availablePlatforms = null;
               }
             }
             else
@@ -149,7 +149,7 @@ namespace torneTec.PlatformManagement.PlatformSeekers
               if (helper.GetNetClient(netBoxIndex, out string netClient))
               {
                 PlatformRegisterInfo registerInfo = this.CreateRegisterInfo(
-                  busInfo,
+                  netPlatformInfo,
                   netClient);
 
                 // check for already registered board
@@ -183,9 +183,9 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         }
       }
 
-      // Register NetBoards
-      availableBusPlatforms = null;
-      foreach (IPlatformRegisterInfo platformRegInfo in netPlatformRegInfos)
+      // Register bus boards
+      availablePlatforms = null;
+      foreach (IPlatformRegisterInfo platformRegInfo in busPlatformRegInfos)
       {
         if (this.IsAlreadyRegistered(platformRegInfo))
         {
@@ -199,19 +199,19 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         // The first pass refreshes the driver list. Later passes append the unrefreshed list
         // again, so entries can appear more than once. FirstOrDefault still returns the first
         // match.
-        if (availableBusPlatforms == null)
+        if (availablePlatforms == null)
         {
-          availableBusPlatforms = new List<IClibPlatformInfo>();
+          availablePlatforms = new List<IClibPlatformInfo>();
 
           // seek bus platforms, because the netboard can also be directly connected to platform
-          availableBusPlatforms.AddRange(this.GetAvailablePlatformsFromClib(ConnectionType.BoardConnected, true, (IClibPlatformInfo platformInfo) => true));
+          availablePlatforms.AddRange(this.GetAvailablePlatformsFromClib(ConnectionType.BoardConnected, true, (IClibPlatformInfo platformInfo) => true));
         }
         else
         {
-          availableBusPlatforms.AddRange(this.GetAvailablePlatformsFromClib(ConnectionType.BoardConnected, false, (IClibPlatformInfo platformInfo) => true));
+          availablePlatforms.AddRange(this.GetAvailablePlatformsFromClib(ConnectionType.BoardConnected, false, (IClibPlatformInfo platformInfo) => true));
         }
 
-        IClibPlatformInfo clibPlatformInfo = availableBusPlatforms
+        IClibPlatformInfo clibPlatformInfo = availablePlatforms
           .FirstOrDefault(x =>
           {
             if (!string.IsNullOrEmpty(platformRegInfo.SerialNumber))
@@ -237,12 +237,12 @@ namespace torneTec.PlatformManagement.PlatformSeekers
             info = registerInfo;
 
             // force update of available platform infos
-            availableBusPlatforms = null;
+            availablePlatforms = null;
           }
         }
         else
         {
-          // net boards register information
+          // bus boards register information
           info = this.CreateRegisterInfo(clibPlatformInfo, null);
         }
 

@@ -39,18 +39,18 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         public ScalexioSeeker(PlatformType platformType, string typeDescription, IPlatformObjectManager pom, string name)
             :base(platformType, typeDescription, pom, name)
         {
-            var d0 = new Dictionary<string, object>();
+            var rtpcCapabilities = new Dictionary<string, object>();
             // A value of 0 marks the variant as not supporting wake-on-LAN magic packets.
-            d0["HasWakeOnLan"] = 0; // no magic packet support;
+            rtpcCapabilities["HasWakeOnLan"] = 0; // no magic packet support;
 
             // Entries added here extend the variant table of the base seeker keyed by DS number.
-            SupportedPlatformVariants[dsNumberSCALEXIO_RTPC] = d0; // only used as a filter;
+            SupportedPlatformVariants[dsNumberSCALEXIO_RTPC] = rtpcCapabilities; // only used as a filter;
 
-            var d1 = new Dictionary<string, object>();
-            d1["Icons"] = "100;100;107;106";
-            d1["HasWakeOnLan"] = 0; // no magic packet support;
+            var ds6001Capabilities = new Dictionary<string, object>();
+            ds6001Capabilities["Icons"] = "100;100;107;106";
+            ds6001Capabilities["HasWakeOnLan"] = 0; // no magic packet support;
 
-            SupportedPlatformVariants["DS6001"] = d1; // only used as a filter;
+            SupportedPlatformVariants["DS6001"] = ds6001Capabilities; // only used as a filter;
         }
 
         /// <summary>

@@ -2143,8 +2143,8 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                         // With no equal recent cluster, a member name that is already stored must
                         // refer to the same device. The device is compared by IP address, by MAC
                         // address, or by an IP address resolved from the alias or board name.
-                        IEnumerable<IPlatformRegisterInfo> RecentPCs = RegisterInfoServer.RecentHardware.GetItems(new List<PlatformType> { this.ProvidedPlatformType }, true);
-                        IPlatformRegisterInfo recentInfo = RecentPCs.Where(x => x.Name == puInfo.Name).FirstOrDefault();
+                        IEnumerable<IPlatformRegisterInfo> recentPUs = RegisterInfoServer.RecentHardware.GetItems(new List<PlatformType> { this.ProvidedPlatformType }, true);
+                        IPlatformRegisterInfo recentInfo = recentPUs.Where(x => x.Name == puInfo.Name).FirstOrDefault();
                         if (recentInfo != null)
                         {
                             string recentIp = recentInfo.IPAddress;
@@ -2189,23 +2189,23 @@ namespace torneTec.PlatformManagement.PlatformSeekers
                             if (!string.IsNullOrEmpty(puInfo.MACAddress))
                             {
                                 recentInfoType = "MAC address";
-                                recentInfo = RecentPCs.Where(x => x.MACAddress == puInfo.MACAddress).FirstOrDefault();
+                                recentInfo = recentPUs.Where(x => x.MACAddress == puInfo.MACAddress).FirstOrDefault();
                             }
                             else if (!string.IsNullOrEmpty(puInfo.AliasName))
                             {
                                 recentInfoType = "alias name";
                                 string ip = this.GetIpAddressForAliasName(puInfo.AliasName);
-                                recentInfo = RecentPCs.Where(x => x.IPAddress == ip).FirstOrDefault();
+                                recentInfo = recentPUs.Where(x => x.IPAddress == ip).FirstOrDefault();
                             }
                             else if (!string.IsNullOrEmpty(puInfo.BoardName))
                             {
                                 recentInfoType = "board name";
                                 string ip = this.GetIpAddressForSearchParameter(puInfo.BoardName, Platform.SearchPattern.BoardName);
-                                recentInfo = RecentPCs.Where(x => x.IPAddress == ip).FirstOrDefault();
+                                recentInfo = recentPUs.Where(x => x.IPAddress == ip).FirstOrDefault();
                             }
                             else if (!string.IsNullOrEmpty(puInfo.IPAddress))
                             {
-                                recentInfo = RecentPCs.Where(x => x.IPAddress == puInfo.IPAddress).FirstOrDefault();
+                                recentInfo = recentPUs.Where(x => x.IPAddress == puInfo.IPAddress).FirstOrDefault();
                             }
 
                             if (recentInfo != null)
