@@ -1043,15 +1043,15 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         {
             // A register info counts as registered if the server comparer matches it against a
             // top-level registered info or against any child of one.
-            IPlatformRegisterInfo tmp = this.RegisterInfoServer.RegisteredPlatforms.FirstOrDefault(x => this.RegisterInfoServer.Comparer.Equals(x, platformInfo));
-            if (tmp == null)
+            IPlatformRegisterInfo matchingInfo = this.RegisterInfoServer.RegisteredPlatforms.FirstOrDefault(x => this.RegisterInfoServer.Comparer.Equals(x, platformInfo));
+            if (matchingInfo == null)
             {
-                tmp = this.RegisterInfoServer
+                matchingInfo = this.RegisterInfoServer
                         .RegisteredPlatforms
                         .Where(x=>x.Children != null && x.Children.Count() > 0 )
                         .FirstOrDefault(x => x.Children.Any(z => this.RegisterInfoServer.Comparer.Equals(z, platformInfo)));
             }
-            return tmp != null;
+            return matchingInfo != null;
         }
        
         #endregion

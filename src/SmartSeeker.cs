@@ -883,10 +883,10 @@ namespace torneTec.PlatformManagement.PlatformSeekers
         public override IEnumerable<IPlatformScanInformation> ScanPlatforms()
         {
             List<IPlatformScanInformation> scanInformations = new List<IPlatformScanInformation>();
-            IEnumerable<IDisposable> deviceHandle = new List<IDisposable>();
-            if (Platform.ScanForPlatforms(TimeSpan.Zero, this.ProductFamily, out deviceHandle).Succeeded)
+            IEnumerable<IDisposable> deviceHandles;
+            if (Platform.ScanForPlatforms(TimeSpan.Zero, this.ProductFamily, out deviceHandles).Succeeded)
             {
-                foreach (var handle in deviceHandle)
+                foreach (var handle in deviceHandles)
                 {
                     if (handle != null)
                     {
